@@ -1,14 +1,217 @@
 using System;
 using System.Data;
+using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Text;
 using System.Windows.Forms;
 using System.IO;
-using Dxrender;
-using zlib;
+using DXRender_4;
 
 namespace NBA2K12TEXTUREEDITOR
 {
+    /// <summary>
+    /// The editor's window: the archive menu, the image panel and the mesh panel, with the
+    /// preview window for meshes.
+    /// </summary>
+    public partial class Form1 : Form
+    {
+        private COMMONIFF iff;
+        private RenderFace render;
+
+        public Form1()
+        {
+            InitializeComponent();
+        }
+
+        internal void OpenFile(string path)
+        {
+            IFFLOADER loader = new IFFLOADER();
+            string result = loader.LoadIFFFile(path, false);
+            if (result != "成功")
+            {
+                MessageBox.Show(result, Properties.Resources.ProgName);
+                return;
+            }
+            iff = loader;
+            listBoxImages.Items.Clear();
+            listBoxImages.Items.AddRange(iff.GetList());
+            listBoxMeshes.Items.Clear();
+            listBoxMeshes.Items.AddRange(iff.GetMeshList());
+            labelModelType.Text = Properties.Resources.ModelType + ": " + iff.FileType;
+            pictureBox1.Image = null;
+            labelImgInfo.Text = "";
+            labelMeshInfo.Text = "";
+        }
+
+        private string AskFile(FileDialog dialog, string filter)
+        {
+            dialog.Filter = filter;
+            return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : null;
+        }
+
+        private void openToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            string path = AskFile(new OpenFileDialog(), "IFF|*.iff|*.*|*.*");
+            if (path != null)
+            {
+                OpenFile(path);
+            }
+        }
+
+        private void saveToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            if (iff != null)
+            {
+                iff.Save();
+            }
+        }
+
+        private void saveAsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            string path = iff == null ? null : AskFile(new SaveFileDialog(), "IFF|*.iff");
+            if (path != null)
+            {
+                iff.Save(path);
+            }
+        }
+
+        private void exportToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            if (iff != null)
+            {
+                iff.ExpRawData();
+            }
+        }
+
+        private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            MessageBox.Show(Properties.Resources.tipText, Properties.Resources.ProgName);
+        }
+
+        private void ShowImage()
+        {
+            int id = listBoxImages.SelectedIndex;
+            if (id < 0)
+            {
+                return;
+            }
+            int level = checkBoxMip.Checked ? (int)numericMip.Value : 0;
+            Bitmap bmp = iff.SelectChunk(id, level);
+            pictureBox1.Image = bmp;
+            labelImgInfo.Text = bmp == null ? Properties.Resources.UnknowImage : iff.GetImgChunkInfo(id, level);
+        }
+
+        private void listBoxImages_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (listBoxImages.SelectedIndex >= 0)
+            {
+                numericMip.Maximum = iff.GetSelectImgMaxMip(listBoxImages.SelectedIndex);
+            }
+            ShowImage();
+        }
+
+        private void checkBoxMip_CheckedChanged(object sender, EventArgs e)
+        {
+            numericMip.Enabled = checkBoxMip.Checked;
+            ShowImage();
+        }
+
+        private void numericMip_ValueChanged(object sender, EventArgs e)
+        {
+            ShowImage();
+        }
+
+        private void buttonExportImg_Click(object sender, EventArgs e)
+        {
+            string path = listBoxImages.SelectedIndex < 0 ? null : AskFile(new SaveFileDialog(), "DDS|*.dds|PNG|*.png|BMP|*.bmp");
+            if (path != null)
+            {
+                iff.SaveIMG(listBoxImages.SelectedIndex, path);
+            }
+        }
+
+        private void buttonReplaceImg_Click(object sender, EventArgs e)
+        {
+            int id = listBoxImages.SelectedIndex;
+            string path = id < 0 ? null : AskFile(new OpenFileDialog(), "DDS, PNG, BMP|*.dds;*.png;*.bmp|*.*|*.*");
+            if (path == null)
+            {
+                return;
+            }
+            if (iff.CheckIMPImg(id, path) == -1)
+            {
+                MessageBox.Show(Properties.Resources.UnknowImage, Properties.Resources.ProgName);
+                return;
+            }
+            iff.ImpImg(id, path);
+            ShowImage();
+        }
+
+        private RenderFace Preview()
+        {
+            if (render == null || render.IsDisposed)
+            {
+                render = new RenderFace();
+                render.Show();
+            }
+            return render;
+        }
+
+        private void ShowMesh()
+        {
+            float[] verts = iff.SelectMeshView(listBoxMeshes.SelectedIndex);
+            Preview().UpdateDXMesh(verts, verts.Length / 8);
+        }
+
+        private void listBoxMeshes_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (listBoxMeshes.SelectedIndex >= 0)
+            {
+                labelMeshInfo.Text = iff.SelectMeshInfo(listBoxMeshes.SelectedIndex);
+                ShowMesh();
+            }
+        }
+
+        private void buttonExportMesh_Click(object sender, EventArgs e)
+        {
+            string path = listBoxMeshes.SelectedIndex < 0 ? null : AskFile(new SaveFileDialog(), "N2KM|*.n2km");
+            if (path != null)
+            {
+                iff.SaveModle(listBoxMeshes.SelectedIndex, path);
+                MessageBox.Show(Properties.Resources.SaveFinish, Properties.Resources.ProgName);
+            }
+        }
+
+        private void buttonReplaceMesh_Click(object sender, EventArgs e)
+        {
+            string path = listBoxMeshes.SelectedIndex < 0 ? null : AskFile(new OpenFileDialog(), "N2KM|*.n2km");
+            if (path != null)
+            {
+                MessageBox.Show(iff.ImpModel(listBoxMeshes.SelectedIndex, path), Properties.Resources.ProgName);
+                ShowMesh();
+            }
+        }
+
+        private void buttonSetTexture_Click(object sender, EventArgs e)
+        {
+            Bitmap bmp = pictureBox1.Image as Bitmap;
+            if (bmp == null)
+            {
+                return;
+            }
+            byte[] rgba = new byte[bmp.Width * bmp.Height * 4];
+            for (int i = 0; i < rgba.Length / 4; i++)
+            {
+                Color c = bmp.GetPixel(i % bmp.Width, i / bmp.Width);
+                rgba[i * 4] = c.R;
+                rgba[i * 4 + 1] = c.G;
+                rgba[i * 4 + 2] = c.B;
+                rgba[i * 4 + 3] = c.A;
+            }
+            Preview().UpdateDXTex(rgba, bmp.Width, bmp.Height);
+        }
+    }
+
     /// <summary>
     /// Methods named WriteB and WriteC write big-endian data. The inherited Write overloads, and
     /// the Write and WriteNHVT helpers built on them, keep BinaryWriter's little-endian order.

@@ -13,6 +13,22 @@ namespace NBA2K12TEXTUREEDITOR
         Z_DEFAULT_COMPRESSION = -1
     }
 
+    /// <summary>
+    /// zlib's return codes.
+    /// </summary>
+    public enum ZLibError
+    {
+        Z_OK = 0,
+        Z_STREAM_END = 1,
+        Z_NEED_DICT = 2,
+        Z_ERRNO = -1,
+        Z_STREAM_ERROR = -2,
+        Z_DATA_ERROR = -3,
+        Z_MEM_ERROR = -4,
+        Z_BUF_ERROR = -5,
+        Z_VERSION_ERROR = -6
+    }
+
    
     public static class ZLib
     {
