@@ -45,8 +45,11 @@ namespace NBA2K12TEXTUREEDITOR
 
         private string AskFile(FileDialog dialog, string filter)
         {
-            dialog.Filter = filter;
-            return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : null;
+            using (dialog)
+            {
+                dialog.Filter = filter;
+                return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : null;
+            }
         }
 
         private void openToolStripMenuItem_Click(object sender, EventArgs e)

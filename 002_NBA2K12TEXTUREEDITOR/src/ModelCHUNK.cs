@@ -178,8 +178,10 @@ namespace NBA2K12TEXTUREEDITOR
                 pos = npos;
                 uv = nuv;
                 face = nface;
-                minv = pos.Length > 0 ? pos[0] : minv;
-                maxv = minv;
+                if (pos.Length > 0)
+                {
+                    minv = maxv = pos[0];
+                }
                 foreach (VT3 p in pos)
                 {
                     minv = new VT3(Math.Min(minv.x, p.x), Math.Min(minv.y, p.y), Math.Min(minv.z, p.z));
