@@ -78,17 +78,17 @@ namespace Tests
         public void ExportWritesDdsPngAndBmp()
         {
             IFFLOADER iff = IffBuilder.Open(IffBuilder.Sample().Write(true));
-            string dir = Path.GetTempFileName();
+            string stem = Path.GetTempFileName();
             foreach (int id in new[] { 0, 1, 2 })
             {
-                iff.SaveIMG(id, dir + ".dds");
-                AssertSame(iff.SelectChunk(id, 0), IMGDECODE.LoadDDS(dir + ".dds"));
-                Assert.Equal(0, iff.CheckIMPImg(id, dir + ".dds"));
+                iff.SaveIMG(id, stem + ".dds");
+                AssertSame(iff.SelectChunk(id, 0), IMGDECODE.LoadDDS(stem + ".dds"));
+                Assert.Equal(0, iff.CheckIMPImg(id, stem + ".dds"));
             }
-            iff.SaveIMG(1, dir + ".png");
-            AssertSame(iff.SelectChunk(1, 0), new Bitmap(dir + ".png"));
-            iff.SaveIMG(0, dir + ".bmp");
-            Assert.Equal(Color.Red.ToArgb(), new Bitmap(dir + ".bmp").GetPixel(5, 5).ToArgb());
+            iff.SaveIMG(1, stem + ".png");
+            AssertSame(iff.SelectChunk(1, 0), new Bitmap(stem + ".png"));
+            iff.SaveIMG(0, stem + ".bmp");
+            Assert.Equal(Color.Red.ToArgb(), new Bitmap(stem + ".bmp").GetPixel(5, 5).ToArgb());
         }
 
         [Fact]
