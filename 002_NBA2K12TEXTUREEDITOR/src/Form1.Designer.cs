@@ -252,9 +252,11 @@ namespace NBA2K12TEXTUREEDITOR
             this.Controls.Add(this.groupBoxImage);
             this.Controls.Add(this.labelModelType);
             this.Controls.Add(this.menuStrip1);
+            this.KeyPreview = true;
             this.MainMenuStrip = this.menuStrip1;
             this.Name = "Form1";
             this.Text = global::NBA2K12TEXTUREEDITOR.Properties.Resources.FormTitle;
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form1_KeyDown);
             this.menuStrip1.ResumeLayout(false);
             this.menuStrip1.PerformLayout();
             this.groupBoxImage.ResumeLayout(false);

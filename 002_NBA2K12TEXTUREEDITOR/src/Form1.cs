@@ -91,6 +91,15 @@ namespace NBA2K12TEXTUREEDITOR
             MessageBox.Show(Properties.Resources.tipText, Properties.Resources.ProgName);
         }
 
+        private void Form1_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.F5 && iff != null)
+            {
+                listBoxMeshes.Items.Clear();
+                listBoxMeshes.Items.AddRange(iff.GetMeshList());
+            }
+        }
+
         private void ShowImage()
         {
             int id = listBoxImages.SelectedIndex;
