@@ -27,19 +27,23 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void SaveAsAndSaveKeepTheChangeAndTheTail(bool zlib)
+        [InlineData(true, false)]
+        [InlineData(false, false)]
+        [InlineData(true, true)]
+        public void SaveAsAndSaveKeepTheChangeAndTheTail(bool zlib, bool rawInfo)
         {
             IffBuilder sample = IffBuilder.Sample();
-            string path = sample.Write(zlib);
+            string path = sample.Write(zlib, rawInfo);
             IFFLOADER iff = IffBuilder.Open(path);
             iff.ImpImg(0, TextureTests.Checker(Color.Black));
 
             string copy = Path.GetTempFileName();
             iff.Save(copy);
             byte[] saved = File.ReadAllBytes(copy);
-            Assert.Equal(Color.Black.ToArgb(), IffBuilder.Open(copy).SelectChunk(0, 0).GetPixel(0, 0).ToArgb());
+            IFFLOADER reopened = IffBuilder.Open(copy);
+            Assert.Equal(Color.Black.ToArgb(), reopened.SelectChunk(0, 0).GetPixel(0, 0).ToArgb());
+            reopened.ExpRawData();
+            Assert.Equal(sample.Info, File.ReadAllBytes(copy + ".000"));
             Assert.Equal(sample.Tail, saved.Skip(saved.Length - sample.Tail.Length));
             iff.Save();
             Assert.Equal(saved, File.ReadAllBytes(path));

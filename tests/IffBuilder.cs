@@ -7,7 +7,8 @@ namespace Tests
 {
     /// <summary>
     /// Builds the .iff files of the editor's tests (layout: shared/DESIGN.md): file type 69, an
-    /// info and a data section, both compressed with ZLib.compress2 or both raw, then tail bytes.
+    /// info and a data section, both compressed with ZLib.compress2 or both raw (or a raw info
+    /// section before a compressed data section), then tail bytes.
     /// Sample() holds a 64x64 DXT1 texture with 3 mips in the data section (id 0), a 16x16 RGBA
     /// one in the info section (id 1), and a model chunk with a 16x16 DXT5 texture (id 2) and two
     /// meshes: a square of 4 vertices and 2 triangles, and a triangle with 2 UV sets.
@@ -164,9 +165,9 @@ namespace Tests
         /// <summary>
         /// Writes the file to a new temporary path and returns the path.
         /// </summary>
-        public string Write(bool zlib)
+        public string Write(bool zlib, bool rawInfo = false)
         {
-            byte[] info = Section(Info, zlib);
+            byte[] info = Section(Info, zlib && !rawInfo);
             byte[] data = Section(Data, zlib);
             int table = 0x60 + 4 * chunks.Count;
             int infoAdr = table;

@@ -57,6 +57,11 @@ namespace Tests
                 Assert.Equal(LevelColours[level].ToArgb(), bmp.GetPixel(bmp.Width - 1, bmp.Height - 1).ToArgb());
                 Assert.Equal(string.Format("{0}x{0} DXT1", 64 >> level), iff.GetImgChunkInfo(0, level));
             }
+            // A level past the last one shows the last one.
+            Bitmap last = iff.SelectChunk(0, 4);
+            Assert.Equal(8, last.Width);
+            Assert.Equal(LevelColours[3].ToArgb(), last.GetPixel(7, 7).ToArgb());
+            Assert.Equal("8x8 DXT1", iff.GetImgChunkInfo(0, 4));
         }
 
         [Fact]

@@ -676,20 +676,27 @@ namespace NBA2K12TEXTUREEDITOR
             }
             else
             {
-                bigEndianWriter.Write(bigEndianReader.ReadBytes(headLen + 16));
+                bigEndianWriter.Write(bigEndianReader.ReadBytes(headLen + (this.finfo.isRaw ? 0 : 16)));
                 int packedLen = this.finfo.data.Length;
                 byte[] packed = new byte[packedLen];
-                ZLib.compress2(packed, ref packedLen, this.finfo.data, this.finfo.data.Length, ZLibCompressionLevel.Z_BEST_COMPRESSION);
-                baseStream.Seek(-8L, SeekOrigin.Current);
-                bigEndianWriter.WriteB(packedLen + 16);
-                baseStream.Seek(4L, SeekOrigin.Current);
-                bigEndianWriter.Write(packed, 0, packedLen);
+                if (this.finfo.isRaw)
+                {
+                    bigEndianWriter.Write(this.finfo.data);
+                }
+                else
+                {
+                    ZLib.compress2(packed, ref packedLen, this.finfo.data, this.finfo.data.Length, ZLibCompressionLevel.Z_BEST_COMPRESSION);
+                    baseStream.Seek(-8L, SeekOrigin.Current);
+                    bigEndianWriter.WriteB(packedLen + 16);
+                    baseStream.Seek(4L, SeekOrigin.Current);
+                    bigEndianWriter.Write(packed, 0, packedLen);
+                }
                 if (this.__zlibcount > 1)
                 {
                     bigEndianReader.BaseStream.Position = (long)dataAdr;
                     dataAdr = (int)bigEndianWriter.BaseStream.Position;
                     baseStream.Position = 56L;
-                    ((BinaryWriter)bigEndianWriter).Write(packedLen + 16);
+                    ((BinaryWriter)bigEndianWriter).Write(dataAdr - headLen);
                     baseStream.Position = 84L;
                     ((BinaryWriter)bigEndianWriter).Write(dataAdr);
                     baseStream.Position = (long)dataAdr;
@@ -910,9 +917,9 @@ namespace NBA2K12TEXTUREEDITOR
         public string GetImgChunkInfo(int i, int mips)
         {
             string text = "";
-            if (this.imagchnk[i].maxmips < mips - 1)
+            if (this.imagchnk[i].maxmips < mips)
             {
-                mips = this.imagchnk[i].maxmips + 1;
+                mips = this.imagchnk[i].maxmips;
             }
             if (this.imagchnk[i].mips == 0)
             {
@@ -953,7 +960,8 @@ namespace NBA2K12TEXTUREEDITOR
             Bitmap bitmap = new Bitmap(bbm, new Size(nw, nh));
             MemoryStream memoryStream = new MemoryStream();
             bbm.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
-            Bitmap colorBmp = new Bitmap(new Bitmap(memoryStream), new Size(nw, nh));
+            Bitmap streamBmp = new Bitmap(memoryStream);
+            Bitmap colorBmp = new Bitmap(streamBmp, new Size(nw, nh));
             for (int i = 0; i < colorBmp.Height; i++)
             {
                 for (int j = 0; j < colorBmp.Width; j++)
@@ -963,6 +971,9 @@ namespace NBA2K12TEXTUREEDITOR
                     bitmap.SetPixel(j, i, pixel);
                 }
             }
+            colorBmp.Dispose();
+            streamBmp.Dispose();
+            memoryStream.Dispose();
             return bitmap;
         }
 
@@ -983,7 +994,7 @@ namespace NBA2K12TEXTUREEDITOR
             {
                 try
                 {
-                    new Bitmap(ifname);
+                    new Bitmap(ifname).Dispose();
                     return 1;
                 }
                 catch
@@ -1052,6 +1063,7 @@ namespace NBA2K12TEXTUREEDITOR
                         mip++;
                     }
                 }
+                bitmap.Dispose();
             }
             else
             {
@@ -1195,9 +1207,9 @@ namespace NBA2K12TEXTUREEDITOR
                 length = this.imagchnk[id].len
             };
             miplay--;
-            if (this.imagchnk[id].maxmips < miplay)
+            if (this.imagchnk[id].maxmips <= miplay)
             {
-                miplay = this.imagchnk[id].maxmips;
+                miplay = this.imagchnk[id].maxmips - 1;
             }
             if (this.imagchnk[id].mixtex == 0)
             {

@@ -100,21 +100,23 @@ namespace NBA2K12TEXTUREEDITOR
         public void ExpN2KM(string kmf)
         {
             int meshNum = 0;
-            BinaryWriter bw = new BinaryWriter(File.Create(kmf));
-            bw.Write(0x4D4B32);//n2km
-            // Zero placeholder, overwritten at position 4 after all meshes are written.
-            bw.Write(0);//meshNum
-            bw.Write(20);//用来填充的时候找位置
-            for (int i = 0; i < meshs.Length; i++)
+            using (BinaryWriter bw = new BinaryWriter(File.Create(kmf)))
             {
-                // The header count is the sum of UvNum over meshes, not the number of meshes.
-                meshNum += meshs[i].UvNum;
-                bw.Write(meshs[i].ExpN2KM());
+                bw.Write(0x4D4B32);//n2km
+                // Zero placeholder, overwritten at position 4 after all meshes are written.
+                bw.Write(0);//meshNum
+                bw.Write(20);//用来填充的时候找位置
+                for (int i = 0; i < meshs.Length; i++)
+                {
+                    // The header count is the sum of UvNum over meshes, not the number of meshes.
+                    meshNum += meshs[i].UvNum;
+                    bw.Write(meshs[i].ExpN2KM());
+                }
+                bw.BaseStream.Position = 4;
+                bw.Write(meshNum);//回填头的meshNum
+                bw.Flush();
+                bw.Close();
             }
-            bw.BaseStream.Position = 4;
-            bw.Write(meshNum);//回填头的meshNum
-            bw.Flush();
-            bw.Close();
         }
 
         public string ImpN2KM(string n2km)
