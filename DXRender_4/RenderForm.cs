@@ -34,7 +34,7 @@ namespace DXRender_4
                 {
                     if (mem != null)
                     {
-                        created = Module1.da(mem);
+                        created = Module1.Construct(mem);
                     }
                     constructed = true;
                 }
@@ -48,9 +48,7 @@ namespace DXRender_4
                 dxtest = created;
                 // Reading Handle creates the panel's window if needed, so the renderer draws into
                 // the panel, not the form.
-                System.IntPtr Myhwnd = panel1.Handle;
-                void* mhwnd = Myhwnd.ToPointer();
-                Module1.dc(dxtest, (HWND__*)mhwnd);
+                Module1.SetWindow(dxtest, (HWND__*)panel1.Handle.ToPointer());
                 //写入纹理
                 //desk为纹理像素，格式要正确
                 //单位byte，四通道
@@ -71,7 +69,7 @@ namespace DXRender_4
                 desk[13] = 0xff;
                 desk[14] = 0xff;
                 desk[15] = 0xff;
-                Module1.cx(dxtest, desk, 2, 2);
+                Module1.SetTexture(dxtest, desk, 2, 2);
                 Module1.delete(desk);
             }
             //旋转开关
@@ -83,20 +81,18 @@ namespace DXRender_4
 
         private unsafe void ReleaseRenderer()
         {
-            DxTest* mTest;
             // The timer belongs to components, so it is stopped here before the renderer is freed,
             // and Tick never reaches a freed pointer.
             if (components != null)
             {
                 components.Dispose();
             }
-            mTest = dxtest;
-            if (mTest == null) return;
-            Module1.db(mTest);
+            if (dxtest == null) return;
+            Module1.Destruct(dxtest);
             //回收内存
-            Module1.delete(mTest);
+            Module1.delete(dxtest);
             // Zeroing the pointer makes a second call return early.
-            this.dxtest = (DxTest*)0;
+            this.dxtest = null;
         }
 
         private void InitializeComponent()
@@ -160,7 +156,7 @@ namespace DXRender_4
         private unsafe void timerRender_Tick(object sender, EventArgs e)
         {
             //不停渲染
-            Module1.fn(this.dxtest);
+            Module1.Render(this.dxtest);
         }
 
         //更新网格
@@ -177,7 +173,7 @@ namespace DXRender_4
                 tempvert[i] = verts[i];
             }
             //更新网格
-            Module1.cy(this.dxtest, tempvert, vertnum);
+            Module1.SetMesh(this.dxtest, tempvert, vertnum);
             Module1.delete(tempvert);
         }
 
@@ -187,7 +183,7 @@ namespace DXRender_4
         {
             // The caller's buffer goes through as is. The caller keeps ownership, and nothing is
             // freed here.
-            Module1.cy(this.dxtest, verts, vertnum);
+            Module1.SetMesh(this.dxtest, verts, vertnum);
         }
 
         //更新纹理
@@ -202,7 +198,7 @@ namespace DXRender_4
                 tempRGBA[i] = rgba[i];
             }
             //更新纹理
-            Module1.cx(this.dxtest, tempRGBA, w, h);
+            Module1.SetTexture(this.dxtest, tempRGBA, w, h);
             Module1.delete(tempRGBA);
         }
 
@@ -210,18 +206,18 @@ namespace DXRender_4
         {
             // roat starts true, to match the Popup style set in the designer. Popup marks rotation
             // on and Standard marks it off.
-            roat = roat ? false : true;
+            roat = !roat;
             //如果为true则开启旋转
             if (roat)
             {
                 //开启
-                Module1.dd(this.dxtest, 7.0f);
+                Module1.SetRotationSpeed(this.dxtest, 7.0f);
                 button1.FlatStyle = FlatStyle.Popup;
             }
             else
             {
                 //关闭
-                Module1.dd(this.dxtest, 0.0f);
+                Module1.SetRotationSpeed(this.dxtest, 0.0f);
                 button1.FlatStyle = FlatStyle.Standard;
             }
         }
@@ -239,7 +235,7 @@ namespace DXRender_4
                 // The division is integer, so one notch of 120 adds 3, and any delta under 120
                 // adds nothing.
                 float* npos = (float*)((byte*)dxtest + 4 * 4);
-                *npos = (float)(*npos + e.Delta / 120 * 3);
+                *npos += e.Delta / 120 * 3;
             }
         }
 
@@ -262,18 +258,14 @@ namespace DXRender_4
             if (beginRot)
             {
                 //旋转xz
-                float xx = *(float*)dxtest;
-                *(float*)dxtest = (float)(xx - (float)(pos.X - LastMousePos.X) / 100.0);
-                float yy = *(float*)((byte*)dxtest + 4);
-                *(float*)((byte*)dxtest + 4) = (float)(yy + (float)(pos.Y - LastMousePos.Y) / 100.0);
+                *(float*)dxtest = (float)(*(float*)dxtest - (pos.X - LastMousePos.X) / 100.0);
+                *(float*)((byte*)dxtest + 4) = (float)(*(float*)((byte*)dxtest + 4) + (pos.Y - LastMousePos.Y) / 100.0);
             }
             else if (beginMove)
             {
                 //拖动
-                float xx = *(float*)((byte*)dxtest + 4 * 2);
-                *(float*)((byte*)dxtest + 4 * 2) = (float)(xx - (float)(pos.X - LastMousePos.X) / 70.0);
-                float yy = *(float*)((byte*)dxtest + 4 * 3);
-                *(float*)((byte*)dxtest + 4 * 3) = (float)(yy + (float)(pos.Y - LastMousePos.Y) / 70.0);
+                *(float*)((byte*)dxtest + 4 * 2) = (float)(*(float*)((byte*)dxtest + 4 * 2) - (pos.X - LastMousePos.X) / 70.0);
+                *(float*)((byte*)dxtest + 4 * 3) = (float)(*(float*)((byte*)dxtest + 4 * 3) + (pos.Y - LastMousePos.Y) / 70.0);
             }
             // This updates on every move, so a drag always measures from the previous event.
             LastMousePos = pos;
@@ -285,15 +277,13 @@ namespace DXRender_4
             {
                 //左键
                 beginRot = true;
-                Point pos = Cursor.Position;
-                LastMousePos = pos;
+                LastMousePos = Cursor.Position;
             }
             else if(e.Button == MouseButtons.Right)
             {
                 //右键移动
                 beginMove = true;
-                Point pos = Cursor.Position;
-                LastMousePos = pos;
+                LastMousePos = Cursor.Position;
             }
         }
 

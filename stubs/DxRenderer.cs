@@ -42,7 +42,7 @@ namespace DXRender_4
             Marshal.FreeHGlobal((IntPtr)p);
         }
 
-        public static DxTest* da(DxTest* p)
+        public static DxTest* Construct(DxTest* p)
         {
             *p = default(DxTest);
             // RenderForm starts with rotation on.
@@ -50,7 +50,7 @@ namespace DXRender_4
             return p;
         }
 
-        public static void db(DxTest* p)
+        public static void Destruct(DxTest* p)
         {
             p->Window = IntPtr.Zero;
             p->TextureWidth = 0;
@@ -58,23 +58,23 @@ namespace DXRender_4
             p->VertexCount = 0;
         }
 
-        public static void dc(DxTest* p, HWND__* hwnd)
+        public static void SetWindow(DxTest* p, HWND__* hwnd)
         {
             p->Window = (IntPtr)hwnd;
         }
 
-        public static void dd(DxTest* p, float speed)
+        public static void SetRotationSpeed(DxTest* p, float speed)
         {
             p->Speed = speed;
         }
 
-        public static void cx(DxTest* p, byte* rgba, int w, int h)
+        public static void SetTexture(DxTest* p, byte* rgba, int w, int h)
         {
             p->TextureWidth = w;
             p->TextureHeight = h;
         }
 
-        public static void cy(DxTest* p, float* verts, int n)
+        public static void SetMesh(DxTest* p, float* verts, int n)
         {
             p->VertexCount = n;
         }
@@ -82,7 +82,7 @@ namespace DXRender_4
         /// <summary>
         /// One frame: the stand-in draws nothing.
         /// </summary>
-        public static void fn(DxTest* p)
+        public static void Render(DxTest* p)
         {
         }
     }
