@@ -11,7 +11,7 @@ namespace NBA2K12TEXTUREEDITOR
         {
             get
             {
-                return this.__filetype.ToString("X2");
+                return this.filetype.ToString("X2");
             }
         }
 
@@ -365,12 +365,12 @@ namespace NBA2K12TEXTUREEDITOR
         {
             BigEndianReader bigEndianReader = new BigEndianReader(new MemoryStream(this.finfo.data));
             List<ChunkINFO> sl = new List<ChunkINFO>(this.chks);
-            sl.Sort(new Comparison<ChunkINFO>(this.SortChunkByAdr2));
+            sl.Sort(this.SortChunkByAdr2);
             int firstIndex = -1;
             int imgCount = 0;
             for (int i = 0; i < this.chnum; i++)
             {
-                if (sl[i].type == 1547079785U)
+                if (sl[i].type == 0x5C369069U)
                 {
                     if (sl[i].adrnum > 1)
                     {
@@ -386,17 +386,17 @@ namespace NBA2K12TEXTUREEDITOR
                         imgCount++;
                     }
                 }
-                else if (sl[i].type == 3798768477U && sl[i].adrnum > 1)
+                else if (sl[i].type == 0xE26C9B5DU && sl[i].adrnum > 1)
                 {
-                    bigEndianReader.BaseStream.Position = (long)(sl[i].adr1 + 32);
+                    bigEndianReader.BaseStream.Position = sl[i].adr1 + 32;
                     imgCount += bigEndianReader.ReadInt32();
                 }
             }
-            this.imagchnk = new IFFLOADER.IMGChunkInfo[imgCount];
+            this.imagchnk = new IMGChunkInfo[imgCount];
             int index = 0;
             for (int j = 0; j < this.chnum; j++)
             {
-                if (sl[j].type == 1547079785U && sl[j].adrnum > 1)
+                if (sl[j].type == 0x5C369069U && sl[j].adrnum > 1)
                 {
                     this.imagchnk[index].cid = sl[j].sid;
                     this.imagchnk[index].infoadr = this.chks[this.imagchnk[index].cid].adr1;
@@ -406,7 +406,7 @@ namespace NBA2K12TEXTUREEDITOR
             }
             for (int k = 0; k < this.chnum; k++)
             {
-                if (sl[k].type == 1547079785U && sl[k].adrnum == 1)
+                if (sl[k].type == 0x5C369069U && sl[k].adrnum == 1)
                 {
                     this.imagchnk[index].cid = sl[k].sid;
                     this.imagchnk[index].infoadr = this.chks[this.imagchnk[index].cid].adr1;
@@ -416,12 +416,12 @@ namespace NBA2K12TEXTUREEDITOR
             }
             for (int l = 0; l < this.chnum; l++)
             {
-                if (sl[l].type == 3798768477U && sl[l].adrnum > 1)
+                if (sl[l].type == 0xE26C9B5DU && sl[l].adrnum > 1)
                 {
-                    bigEndianReader.BaseStream.Position = (long)(sl[l].adr1 + 32);
+                    bigEndianReader.BaseStream.Position = sl[l].adr1 + 32;
                     int texCount = bigEndianReader.ReadInt32();
                     int skip = bigEndianReader.ReadInt32() - 5;
-                    bigEndianReader.BaseStream.Position = bigEndianReader.BaseStream.Position + (long)skip;
+                    bigEndianReader.BaseStream.Position += skip;
                     int texBase = (int)bigEndianReader.BaseStream.Position;
                     for (int m = 0; m < texCount; m++)
                     {
@@ -435,24 +435,24 @@ namespace NBA2K12TEXTUREEDITOR
             this.allmiplen = 0;
             for (int l = 0; l < imgCount; l++)
             {
-                bigEndianReader.BaseStream.Position = (long)(this.imagchnk[l].infoadr + 11);
-                this.imagchnk[l].type = (int)bigEndianReader.ReadByte();
+                bigEndianReader.BaseStream.Position = this.imagchnk[l].infoadr + 11;
+                this.imagchnk[l].type = bigEndianReader.ReadByte();
                 if (this.imagchnk[l].type == 0)
                 {
-                    bigEndianReader.BaseStream.Position = bigEndianReader.BaseStream.Position - 4L;
-                    this.imagchnk[l].type = (int)bigEndianReader.ReadByte() - 64;
-                    bigEndianReader.BaseStream.Position = bigEndianReader.BaseStream.Position + 3L;
+                    bigEndianReader.BaseStream.Position -= 4;
+                    this.imagchnk[l].type = bigEndianReader.ReadByte() - 64;
+                    bigEndianReader.BaseStream.Position += 3;
                 }
                 else
                 {
                     this.imagchnk[l].type -= 48;
                 }
-                bigEndianReader.BaseStream.Position = bigEndianReader.BaseStream.Position + 91L;
-                this.imagchnk[l].mips = (int)bigEndianReader.ReadByte() & 15;
-                this.imagchnk[l].w = (int)bigEndianReader.ReadUInt16();
-                this.imagchnk[l].h = (int)bigEndianReader.ReadUInt16();
+                bigEndianReader.BaseStream.Position += 91;
+                this.imagchnk[l].mips = bigEndianReader.ReadByte() & 15;
+                this.imagchnk[l].w = bigEndianReader.ReadUInt16();
+                this.imagchnk[l].h = bigEndianReader.ReadUInt16();
                 this.imagchnk[l].maxmips = this.GetMaxMipLevel(this.imagchnk[l].w, this.imagchnk[l].h, 0) - 7;
-                if (this.__filetype == 69 || this.__filetype == 101)
+                if (this.filetype == 69 || this.filetype == 101)
                 {
                     this.imagchnk[l].maxmips += 3;
                 }
@@ -461,7 +461,7 @@ namespace NBA2K12TEXTUREEDITOR
                     this.imagchnk[l].maxmips = 0;
                 }
                 this.imagchnk[l].mipsadr = new int[this.imagchnk[l].maxmips];
-                bigEndianReader.BaseStream.Position = bigEndianReader.BaseStream.Position + 8L;
+                bigEndianReader.BaseStream.Position += 8;
                 this.imagchnk[l].bpadr = bigEndianReader.ReadInt32() - 1;
                 if (this.imagchnk[l].mixtex == 0)
                 {
@@ -473,9 +473,9 @@ namespace NBA2K12TEXTUREEDITOR
                 {
                     this.imagchnk[l].miplen = this.mipslen(this.imagchnk[l].type, this.imagchnk[l].w, this.imagchnk[l].h, this.imagchnk[l].mips);
                 }
-                if (this.chks[this.imagchnk[l].cid].type == 1547079785U && this.imagchnk[l].mixtex != 0)
+                if (this.chks[this.imagchnk[l].cid].type == 0x5C369069U && this.imagchnk[l].mixtex != 0)
                 {
-                    if (this.__filetype != 69 && this.__filetype != 101 && this.imagchnk[l].w <= 32 && this.imagchnk[l].h <= 32 && this.imagchnk[l].mips == 3)
+                    if (this.filetype != 69 && this.filetype != 101 && this.imagchnk[l].w <= 32 && this.imagchnk[l].h <= 32 && this.imagchnk[l].mips == 3)
                     {
                         this.allmiplen += this.imagchnk[l].len;
                     }
@@ -483,11 +483,11 @@ namespace NBA2K12TEXTUREEDITOR
                 }
             }
             bigEndianReader.Close();
-            if (this.__filetype == 69 || this.__filetype == 101)
+            if (this.filetype == 69 || this.filetype == 101)
             {
                 for (int m = 0; m < imgCount; m++)
                 {
-                    if (this.imagchnk[m].mixtex == 0 && this.chks[this.imagchnk[m].cid].type == 1547079785U)
+                    if (this.imagchnk[m].mixtex == 0 && this.chks[this.imagchnk[m].cid].type == 0x5C369069U)
                     {
                         this.imagchnk[m].radr = this.chks[this.imagchnk[m].cid].adr1 + this.imagchnk[m].bpadr;
                     }
@@ -514,7 +514,7 @@ namespace NBA2K12TEXTUREEDITOR
                 int maxLevel = 0;
                 for (int n = 1; n < imgCount; n++)
                 {
-                    if (this.chks[this.imagchnk[n].cid].type == 1547079785U)
+                    if (this.chks[this.imagchnk[n].cid].type == 0x5C369069U)
                     {
                         this.imagchnk[n].radr = this.imagchnk[n - 1].radr + this.imagchnk[n - 1].len;
                         if (this.imagchnk[n].maxmips > maxLevel)
@@ -539,7 +539,7 @@ namespace NBA2K12TEXTUREEDITOR
                     int total = 0;
                     for (int p = 0; p < imgCount; p++)
                     {
-                        if (this.chks[this.imagchnk[p].cid].type == 1547079785U && level < this.imagchnk[p].maxmips && this.imagchnk[p].mixtex != 0)
+                        if (this.chks[this.imagchnk[p].cid].type == 0x5C369069U && level < this.imagchnk[p].maxmips && this.imagchnk[p].mixtex != 0)
                         {
                             total += this.imagchnk[p].len;
                         }
@@ -561,7 +561,7 @@ namespace NBA2K12TEXTUREEDITOR
                 }
                 for (int r = 0; r < imgCount; r++)
                 {
-                    if (this.chks[this.imagchnk[r].cid].type != 1547079785U)
+                    if (this.chks[this.imagchnk[r].cid].type != 0x5C369069U)
                     {
                         this.imagchnk[r].radr = this.chks[this.imagchnk[r].cid].adr2 + this.imagchnk[r].bpadr;
                         int mip = 0;
@@ -575,7 +575,7 @@ namespace NBA2K12TEXTUREEDITOR
                             mip++;
                         }
                     }
-                    else if (this.imagchnk[r].mixtex == 0 && this.chks[this.imagchnk[r].cid].type == 1547079785U)
+                    else if (this.imagchnk[r].mixtex == 0 && this.chks[this.imagchnk[r].cid].type == 0x5C369069U)
                     {
                         this.imagchnk[r].radr = this.chks[this.imagchnk[r].cid].adr1 + this.imagchnk[r].bpadr;
                         int mip = 0;
@@ -596,12 +596,12 @@ namespace NBA2K12TEXTUREEDITOR
         private void FindMeshs(bool test)
         {
             List<ChunkINFO> sl = new List<ChunkINFO>(this.chks);
-            sl.Sort(new Comparison<ChunkINFO>(this.SortChunkByAdr2));
+            sl.Sort(this.SortChunkByAdr2);
             int firstIndex = -1;
             int meshCount = 0;
             for (int i = 0; i < this.chnum; i++)
             {
-                if (sl[i].type == 3798768477U && sl[i].adrnum > 1)
+                if (sl[i].type == 0xE26C9B5DU && sl[i].adrnum > 1)
                 {
                     if (firstIndex == -1)
                     {
@@ -616,7 +616,7 @@ namespace NBA2K12TEXTUREEDITOR
             int index = 0;
             while (j < this.chnum)
             {
-                if (sl[j].type == 3798768477U && sl[j].adrnum > 1)
+                if (sl[j].type == 0xE26C9B5DU && sl[j].adrnum > 1)
                 {
                     this.meshs[index] = new MeshContiner(this.finfo.data, sl[j].adr1, this.fdata.data, sl[j].adr2, sl[j].sid, test);
                     index++;
@@ -648,30 +648,30 @@ namespace NBA2K12TEXTUREEDITOR
             BigEndianReader bigEndianReader = new BigEndianReader(new MemoryStream(this.datbuf));
             MemoryStream baseStream = new MemoryStream();
             BigEndianWriter bigEndianWriter = new BigEndianWriter(baseStream);
-            bigEndianReader.BaseStream.Position = 8L;
+            bigEndianReader.BaseStream.Position = 8;
             int tailAdr = bigEndianReader.ReadBInt32();
-            bigEndianReader.BaseStream.Position = 52L;
+            bigEndianReader.BaseStream.Position = 0x34;
             int headLen = bigEndianReader.ReadInt32();
-            bigEndianReader.BaseStream.Position = 84L;
+            bigEndianReader.BaseStream.Position = 0x54;
             int dataAdr = bigEndianReader.ReadInt32();
-            bigEndianReader.BaseStream.Position = 0L;
+            bigEndianReader.BaseStream.Position = 0;
             if (this.fdata.isRaw)
             {
                 bigEndianWriter.Write(bigEndianReader.ReadBytes(headLen));
                 bigEndianWriter.Write(this.finfo.data);
-                if (this.__zlibcount > 1)
+                if (this.zlibcount > 1)
                 {
                     bigEndianWriter.Write(this.fdata.data);
                 }
-                for (int i = 2; i < this.__zlibcount; i++)
+                for (int i = 2; i < this.zlibcount; i++)
                 {
                     int adr = (int)bigEndianWriter.BaseStream.Length;
-                    bigEndianWriter.BaseStream.Position = (long)(i * 32 + 52);
-                    ((BinaryWriter)bigEndianWriter).Write(adr);
-                    bigEndianWriter.BaseStream.Position = (long)adr;
+                    bigEndianWriter.BaseStream.Position = i * 0x20 + 0x34;
+                    bigEndianWriter.Write(adr);
+                    bigEndianWriter.BaseStream.Position = adr;
                     bigEndianWriter.Write(this.othchunk[i - 2].data);
                 }
-                bigEndianReader.BaseStream.Position = (long)tailAdr;
+                bigEndianReader.BaseStream.Position = tailAdr;
                 bigEndianWriter.Write(bigEndianReader.ReadBytes((int)bigEndianReader.BaseStream.Length - tailAdr));
             }
             else
@@ -686,46 +686,46 @@ namespace NBA2K12TEXTUREEDITOR
                 else
                 {
                     ZLib.compress2(packed, ref packedLen, this.finfo.data, this.finfo.data.Length, ZLibCompressionLevel.Z_BEST_COMPRESSION);
-                    baseStream.Seek(-8L, SeekOrigin.Current);
+                    baseStream.Seek(-8, SeekOrigin.Current);
                     bigEndianWriter.WriteB(packedLen + 16);
-                    baseStream.Seek(4L, SeekOrigin.Current);
+                    baseStream.Seek(4, SeekOrigin.Current);
                     bigEndianWriter.Write(packed, 0, packedLen);
                 }
-                if (this.__zlibcount > 1)
+                if (this.zlibcount > 1)
                 {
-                    bigEndianReader.BaseStream.Position = (long)dataAdr;
+                    bigEndianReader.BaseStream.Position = dataAdr;
                     dataAdr = (int)bigEndianWriter.BaseStream.Position;
-                    baseStream.Position = 56L;
-                    ((BinaryWriter)bigEndianWriter).Write(dataAdr - headLen);
-                    baseStream.Position = 84L;
-                    ((BinaryWriter)bigEndianWriter).Write(dataAdr);
-                    baseStream.Position = (long)dataAdr;
+                    baseStream.Position = 0x38;
+                    bigEndianWriter.Write(dataAdr - headLen);
+                    baseStream.Position = 0x54;
+                    bigEndianWriter.Write(dataAdr);
+                    baseStream.Position = dataAdr;
                     bigEndianWriter.Write(bigEndianReader.ReadBytes(16));
                     packedLen = this.fdata.data.Length;
                     packed = new byte[packedLen];
                     ZLib.compress2(packed, ref packedLen, this.fdata.data, this.fdata.data.Length, ZLibCompressionLevel.Z_BEST_COMPRESSION);
-                    baseStream.Seek(-8L, SeekOrigin.Current);
+                    baseStream.Seek(-8, SeekOrigin.Current);
                     bigEndianWriter.WriteB(packedLen + 16);
-                    baseStream.Seek(4L, SeekOrigin.Current);
+                    baseStream.Seek(4, SeekOrigin.Current);
                     bigEndianWriter.Write(packed, 0, packedLen);
                 }
-                for (int i = 2; i < this.__zlibcount; i++)
+                for (int i = 2; i < this.zlibcount; i++)
                 {
                     int adr = (int)bigEndianWriter.BaseStream.Length;
-                    bigEndianWriter.BaseStream.Position = (long)(i * 32 + 52);
-                    ((BinaryWriter)bigEndianWriter).Write(adr);
-                    bigEndianWriter.BaseStream.Position = (long)adr;
+                    bigEndianWriter.BaseStream.Position = i * 0x20 + 0x34;
+                    bigEndianWriter.Write(adr);
+                    bigEndianWriter.BaseStream.Position = adr;
                     bigEndianWriter.Write(this.othchunk[i - 2].data);
                 }
                 int tailPos = (int)bigEndianWriter.BaseStream.Length;
-                bigEndianReader.BaseStream.Position = (long)tailAdr;
+                bigEndianReader.BaseStream.Position = tailAdr;
                 bigEndianWriter.Write(bigEndianReader.ReadBytes((int)bigEndianReader.BaseStream.Length - tailAdr));
-                baseStream.Position = 8L;
+                baseStream.Position = 8;
                 bigEndianWriter.WriteB(tailPos);
-                if (this.__zlibcount > 1)
+                if (this.zlibcount > 1)
                 {
-                    baseStream.Position = 88L;
-                    ((BinaryWriter)bigEndianWriter).Write(packedLen + 16);
+                    baseStream.Position = 0x58;
+                    bigEndianWriter.Write(packedLen + 16);
                 }
             }
             bigEndianWriter.Flush();
@@ -744,9 +744,9 @@ namespace NBA2K12TEXTUREEDITOR
         {
             BigEndianReader bigEndianReader = new BigEndianReader(new MemoryStream(this.datbuf));
             uint magic = bigEndianReader.ReadBUInt32();
-            if (magic != 810588400U)
+            if (magic != 0x305098F0U)
             {
-                if (magic != 2498706431U)
+                if (magic != 0x94EF3BFFU)
                 {
                     bigEndianReader.Close();
                     return "格式未知";
@@ -754,12 +754,12 @@ namespace NBA2K12TEXTUREEDITOR
                 bigEndianReader.ReadInt32();
                 bigEndianReader.ReadBInt32();
                 bigEndianReader.ReadInt32();
-                this.__zlibcount = bigEndianReader.ReadInt32();
-                this.othchunk = new List<IFFLOADER.ZLIBCHUNK>();
+                this.zlibcount = bigEndianReader.ReadInt32();
+                this.othchunk = new List<ZLIBCHUNK>();
                 bigEndianReader.ReadInt32();
                 this.chnum = bigEndianReader.ReadInt32();
                 this.chks = new ChunkINFO[this.chnum];
-                this.__filetype = bigEndianReader.ReadInt32();
+                this.filetype = bigEndianReader.ReadInt32();
                 this.finfo._0x00 = bigEndianReader.ReadUInt32();
                 this.finfo._0x04 = bigEndianReader.ReadUInt32();
                 this.finfo.type = bigEndianReader.ReadInt32();
@@ -768,7 +768,7 @@ namespace NBA2K12TEXTUREEDITOR
                 this.finfo.adr = bigEndianReader.ReadInt32();
                 this.finfo.zliblen = bigEndianReader.ReadInt32();
                 this.finfo._0x1c = bigEndianReader.ReadInt32();
-                if (this.__zlibcount > 1)
+                if (this.zlibcount > 1)
                 {
                     this.fdata._0x00 = bigEndianReader.ReadUInt32();
                     this.fdata._0x04 = bigEndianReader.ReadUInt32();
@@ -783,9 +783,9 @@ namespace NBA2K12TEXTUREEDITOR
                 {
                     this.fdata.data = new byte[0];
                 }
-                for (int i = 2; i < this.__zlibcount; i++)
+                for (int i = 2; i < this.zlibcount; i++)
                 {
-                    IFFLOADER.ZLIBCHUNK item = default(IFFLOADER.ZLIBCHUNK);
+                    ZLIBCHUNK item = default(ZLIBCHUNK);
                     item._0x00 = bigEndianReader.ReadUInt32();
                     item._0x04 = bigEndianReader.ReadUInt32();
                     item.type = bigEndianReader.ReadInt32();
@@ -795,18 +795,18 @@ namespace NBA2K12TEXTUREEDITOR
                     item.zliblen = bigEndianReader.ReadInt32();
                     item._0x1c = bigEndianReader.ReadInt32();
                     long position = bigEndianReader.BaseStream.Position;
-                    bigEndianReader.BaseStream.Position = (long)item.adr;
+                    bigEndianReader.BaseStream.Position = item.adr;
                     item.data = bigEndianReader.ReadBytes(item.zliblen);
                     bigEndianReader.BaseStream.Position = position;
                     item.isRaw = false;
                     this.othchunk.Add(item);
                 }
-                if (this.__filetype != 69 && this.__filetype != 101)
+                if (this.filetype != 69 && this.filetype != 101)
                 {
                     int skipCount = bigEndianReader.ReadInt32();
                     bigEndianReader.BaseStream.Position += skipCount * 8;
                 }
-                bigEndianReader.BaseStream.Position = (long)(this.__filetype + 27);
+                bigEndianReader.BaseStream.Position = this.filetype + 27;
                 bigEndianReader.BaseStream.Position += this.chnum * 4;
                 for (int i = 0; i < this.chnum; i++)
                 {
@@ -831,10 +831,10 @@ namespace NBA2K12TEXTUREEDITOR
                         bigEndianReader.BaseStream.Position += this.chks[i].adrnum * 4 - 4;
                     }
                 }
-                bigEndianReader.BaseStream.Position = (long)this.finfo.adr;
-                if (bigEndianReader.ReadBUInt32() != 1514948930U)
+                bigEndianReader.BaseStream.Position = this.finfo.adr;
+                if (bigEndianReader.ReadBUInt32() != 0x5A4C4942U)
                 {
-                    bigEndianReader.BaseStream.Position = (long)this.finfo.adr;
+                    bigEndianReader.BaseStream.Position = this.finfo.adr;
                     this.finfo.data = bigEndianReader.ReadBytes(this.finfo.zliblen);
                     this.finfo.isRaw = true;
                 }
@@ -848,12 +848,12 @@ namespace NBA2K12TEXTUREEDITOR
                     ZLib.uncompress(this.finfo.data, ref rawLen, buf, buf.Length);
                     this.finfo.isRaw = false;
                 }
-                if (this.__zlibcount > 1)
+                if (this.zlibcount > 1)
                 {
-                    bigEndianReader.BaseStream.Position = (long)this.fdata.adr;
-                    if (bigEndianReader.ReadBUInt32() != 1514948930U)
+                    bigEndianReader.BaseStream.Position = this.fdata.adr;
+                    if (bigEndianReader.ReadBUInt32() != 0x5A4C4942U)
                     {
-                        bigEndianReader.BaseStream.Position = (long)this.fdata.adr;
+                        bigEndianReader.BaseStream.Position = this.fdata.adr;
                         this.fdata.data = bigEndianReader.ReadBytes(this.fdata.zliblen);
                         this.fdata.isRaw = true;
                     }
@@ -879,13 +879,7 @@ namespace NBA2K12TEXTUREEDITOR
 
         public string GetImgChunkInfo(int i)
         {
-            string text = "";
-            object[] args = new object[]
-            {
-                this.imagchnk[i].w,
-                this.imagchnk[i].h
-            };
-            text = string.Format("{0}x{1} ", args);
+            string text = string.Format("{0}x{1} ", this.imagchnk[i].w, this.imagchnk[i].h);
             if (this.imagchnk[i].type == 1)
             {
                 text += "DXT1";
@@ -916,7 +910,6 @@ namespace NBA2K12TEXTUREEDITOR
 
         public string GetImgChunkInfo(int i, int mips)
         {
-            string text = "";
             if (this.imagchnk[i].maxmips < mips)
             {
                 mips = this.imagchnk[i].maxmips;
@@ -925,13 +918,8 @@ namespace NBA2K12TEXTUREEDITOR
             {
                 mips = 0;
             }
-            mips = (int)Math.Pow(2.0, (double)mips);
-            object[] args = new object[]
-            {
-                this.imagchnk[i].w / mips,
-                this.imagchnk[i].h / mips
-            };
-            text = string.Format("{0}x{1} ", args);
+            mips = (int)Math.Pow(2.0, mips);
+            string text = string.Format("{0}x{1} ", this.imagchnk[i].w / mips, this.imagchnk[i].h / mips);
             if (this.imagchnk[i].type == 1)
             {
                 text += "DXT1";
@@ -967,7 +955,7 @@ namespace NBA2K12TEXTUREEDITOR
                 for (int j = 0; j < colorBmp.Width; j++)
                 {
                     Color pixel = bitmap.GetPixel(j, i);
-                    pixel = Color.FromArgb((int)pixel.A, colorBmp.GetPixel(j, i));
+                    pixel = Color.FromArgb(pixel.A, colorBmp.GetPixel(j, i));
                     bitmap.SetPixel(j, i, pixel);
                 }
             }
@@ -1003,14 +991,14 @@ namespace NBA2K12TEXTUREEDITOR
                 }
             }
             BigEndianReader bigEndianReader = new BigEndianReader(File.OpenRead(ifname));
-            bigEndianReader.BaseStream.Position = 12L;
+            bigEndianReader.BaseStream.Position = 12;
             int height = bigEndianReader.ReadInt32();
             int width = bigEndianReader.ReadInt32();
-            bigEndianReader.BaseStream.Position = 87L;
-            int type = (int)bigEndianReader.ReadByte() - 48;
+            bigEndianReader.BaseStream.Position = 87;
+            int type = bigEndianReader.ReadByte() - 48;
             if (type == -48)
             {
-                type = (int)bigEndianReader.ReadByte();
+                type = bigEndianReader.ReadByte();
                 if (type == 16)
                 {
                     type = -13;
@@ -1048,7 +1036,7 @@ namespace NBA2K12TEXTUREEDITOR
             {
                 Bitmap bitmap = this.LoadIMGFile(ifname);
                 Bitmap bbm = this.ResizeBMP(bitmap, this.imagchnk[id].w, this.imagchnk[id].h);
-                bigEndianWriter.BaseStream.Position = (long)this.imagchnk[id].radr;
+                bigEndianWriter.BaseStream.Position = this.imagchnk[id].radr;
                 bigEndianWriter.Write(IMGDECODE.EncodeDDS(bbm, this.imagchnk[id].type));
                 if (this.imagchnk[id].mips != 0)
                 {
@@ -1058,7 +1046,7 @@ namespace NBA2K12TEXTUREEDITOR
                     {
                         bbm = this.ResizeBMP(bitmap, this.imagchnk[id].w / div, this.imagchnk[id].h / div);
                         div *= 2;
-                        bigEndianWriter.BaseStream.Position = (long)this.imagchnk[id].mipsadr[mip];
+                        bigEndianWriter.BaseStream.Position = this.imagchnk[id].mipsadr[mip];
                         bigEndianWriter.Write(IMGDECODE.EncodeDDS(bbm, this.imagchnk[id].type));
                         mip++;
                     }
@@ -1068,21 +1056,21 @@ namespace NBA2K12TEXTUREEDITOR
             else
             {
                 BigEndianReader bigEndianReader = new BigEndianReader(File.OpenRead(ifname));
-                bigEndianReader.BaseStream.Position = 128L;
-                bigEndianWriter.BaseStream.Position = (long)this.imagchnk[id].radr;
+                bigEndianReader.BaseStream.Position = 128;
+                bigEndianWriter.BaseStream.Position = this.imagchnk[id].radr;
                 bigEndianWriter.Write(bigEndianReader.ReadBytes(this.imagchnk[id].len));
                 if (this.imagchnk[id].mips != 0)
                 {
-                    bigEndianReader.BaseStream.Position = 28L;
-                    if ((int)bigEndianReader.ReadByte() >= this.imagchnk[id].maxmips)
+                    bigEndianReader.BaseStream.Position = 28;
+                    if (bigEndianReader.ReadByte() >= this.imagchnk[id].maxmips)
                     {
                         int mip = 0;
                         int srcAdr = 128 + this.imagchnk[id].len;
                         int div = 4;
                         while (mip < this.imagchnk[id].maxmips)
                         {
-                            bigEndianReader.BaseStream.Position = (long)srcAdr;
-                            bigEndianWriter.BaseStream.Position = (long)this.imagchnk[id].mipsadr[mip];
+                            bigEndianReader.BaseStream.Position = srcAdr;
+                            bigEndianWriter.BaseStream.Position = this.imagchnk[id].mipsadr[mip];
                             bigEndianWriter.Write(bigEndianReader.ReadBytes(this.imagchnk[id].len / div));
                             srcAdr += this.imagchnk[id].len / div;
                             div *= 4;
@@ -1098,7 +1086,7 @@ namespace NBA2K12TEXTUREEDITOR
                         {
                             Bitmap bbm2 = this.ResizeBMP(bitmap2, this.imagchnk[id].w / div, this.imagchnk[id].h / div);
                             div *= 2;
-                            bigEndianWriter.BaseStream.Position = (long)this.imagchnk[id].mipsadr[mip];
+                            bigEndianWriter.BaseStream.Position = this.imagchnk[id].mipsadr[mip];
                             bigEndianWriter.Write(IMGDECODE.EncodeDDS(bbm2, this.imagchnk[id].type));
                             mip++;
                         }
@@ -1137,7 +1125,7 @@ namespace NBA2K12TEXTUREEDITOR
                     {
                         BaseStream =
                         {
-                            Position = (long)this.imagchnk[id].radr
+                            Position = this.imagchnk[id].radr
                         }
                     }.ReadBytes(this.imagchnk[id].len), sinfo, sname);
                     return;
@@ -1146,7 +1134,7 @@ namespace NBA2K12TEXTUREEDITOR
                 {
                     BaseStream =
                     {
-                        Position = (long)this.imagchnk[id].radr
+                        Position = this.imagchnk[id].radr
                     }
                 }.ReadBytes(this.imagchnk[id].len), sinfo, sname);
                 return;
@@ -1183,7 +1171,7 @@ namespace NBA2K12TEXTUREEDITOR
                 {
                     BaseStream =
                     {
-                        Position = (long)this.imagchnk[id].radr
+                        Position = this.imagchnk[id].radr
                     }
                 }.ReadBytes(sinfo.length), sinfo);
             }
@@ -1191,7 +1179,7 @@ namespace NBA2K12TEXTUREEDITOR
             {
                 BaseStream =
                 {
-                    Position = (long)this.imagchnk[id].radr
+                    Position = this.imagchnk[id].radr
                 }
             }.ReadBytes(sinfo.length), sinfo);
         }
@@ -1217,7 +1205,7 @@ namespace NBA2K12TEXTUREEDITOR
                 {
                     BaseStream =
                     {
-                        Position = (long)this.imagchnk[id].radr
+                        Position = this.imagchnk[id].radr
                     }
                 };
                 if (this.imagchnk[id].mips != 0 && miplay >= 0)
@@ -1228,7 +1216,7 @@ namespace NBA2K12TEXTUREEDITOR
                         sinfo.w /= 2;
                         sinfo.length /= 4;
                     }
-                    bigEndianReader.BaseStream.Position = (long)this.imagchnk[id].mipsadr[miplay];
+                    bigEndianReader.BaseStream.Position = this.imagchnk[id].mipsadr[miplay];
                 }
                 return IMGDECODE.DecodeDDS(bigEndianReader.ReadBytes(sinfo.length), sinfo);
             }
@@ -1236,7 +1224,7 @@ namespace NBA2K12TEXTUREEDITOR
             {
                 BaseStream =
                 {
-                    Position = (long)this.imagchnk[id].radr
+                    Position = this.imagchnk[id].radr
                 }
             };
             if (this.imagchnk[id].mips != 0 && miplay >= 0)
@@ -1247,7 +1235,7 @@ namespace NBA2K12TEXTUREEDITOR
                     sinfo.w /= 2;
                     sinfo.length /= 4;
                 }
-                bigEndianReader2.BaseStream.Position = (long)this.imagchnk[id].mipsadr[miplay];
+                bigEndianReader2.BaseStream.Position = this.imagchnk[id].mipsadr[miplay];
             }
             return IMGDECODE.DecodeDDS(bigEndianReader2.ReadBytes(sinfo.length), sinfo);
         }
@@ -1302,7 +1290,7 @@ namespace NBA2K12TEXTUREEDITOR
 
         private ChunkINFO[] chks;
 
-        private IFFLOADER.IMGChunkInfo[] imagchnk;
+        private IMGChunkInfo[] imagchnk;
 
         private MeshContiner[] meshs;
 
@@ -1314,15 +1302,15 @@ namespace NBA2K12TEXTUREEDITOR
 
         private int allmiplen;
 
-        private int __filetype;
+        private int filetype;
 
-        private IFFLOADER.ZLIBCHUNK finfo;
+        private ZLIBCHUNK finfo;
 
-        private IFFLOADER.ZLIBCHUNK fdata;
+        private ZLIBCHUNK fdata;
 
-        private List<IFFLOADER.ZLIBCHUNK> othchunk;
+        private List<ZLIBCHUNK> othchunk;
 
-        private int __zlibcount;
+        private int zlibcount;
 
         private struct ChunkINFO
         {
