@@ -44,7 +44,7 @@ namespace NBA2K12TEXTUREEDITOR
         /// destLen must hold the full uncompressed size beforehand.
         /// </summary>
         [DllImport("zlib.dll")]
-        public static extern ZLibError uncompress(byte[] dest, ref int destLen, byte[] source , int intsourceLen);
+        public static extern ZLibError uncompress(byte[] dest, ref int destLen, byte[] source , int sourceLen);
         
     }
 
